@@ -1,4 +1,6 @@
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using System.Linq;
 using WaveStuffs;
 using Xunit;
 
@@ -12,6 +14,20 @@ namespace WaveStuffs.Tests
     /// </summary>
     public class GameTests
     {
+        /// <summary>
+        /// Raises the given controls, as HandleInput would, and runs one Update and Draw.
+        /// </summary>
+        private static void Frame(MainGame game, params string[] controls)
+        {
+            MainGame.pressedControls.UnionWith(controls);
+            game.RunOneFrame();
+        }
+
+        private static void AssertNear(Vector2 expected, Vector2 actual)
+        {
+            Assert.True(Vector2.Distance(expected, actual) < 1e-4f, $"expected {expected}, got {actual}");
+        }
+
         [Fact]
         public void FirstFrameBuildsTheStartingSceneAndLoadsTheEffect()
         {
@@ -24,6 +40,91 @@ namespace WaveStuffs.Tests
                 wall => Assert.Equal(new Vector2(-1, -2), ((RoundWall)wall).centre));
             Assert.Equal(8, Assert.Single(MainGame.world.waves).particles.Count);
             Assert.NotNull(MainGame.effect.Parameters["WorldViewProjection"]);
+        }
+
+        [Fact]
+        public void FrameStepsThePausedWorldAndParticlesReflectOffWalls()
+        {
+            using var game = new MainGame();
+            game.RunOneFrame();
+            Frame(game);
+            Assert.All(MainGame.world.waves.Single().particles, particle => Assert.Equal(Vector2.Zero, particle.position));
+
+            Frame(game, "frame");
+            Assert.True(MainGame.world.waves.SelectMany(wave => wave.particles).Max(particle => particle.position.X) > 0);
+
+            // Heading right from 0.1 before the wall at x = 1, a step of 0.3 ends 0.2 back from it.
+            var wave = MainGame.world.waves.First();
+            var bounced = wave.UpdateParticle(new Wave.Particle(new Vector2(0.9f, 0), Vector2.UnitX, 1), 0.3f);
+            Assert.Equal(0.8f, bounced.position.X, 5);
+            Assert.Equal(-Vector2.UnitX, bounced.direction);
+        }
+
+        [Fact]
+        public void PanMovesTheSameOnScreenAtAnyZoomAndZoomScales()
+        {
+            using var game = new MainGame();
+            game.RunOneFrame();
+            MainGame.camera.zoom = 0.5f;
+            // The camera moves before Update measures this frame, so by the last frame's time.
+            float step = (float)(MainGame.movementSpeed * MainGame.deltaTime / 0.5f);
+            Frame(game, "right", "up");
+            AssertNear(new Vector2(step, step), MainGame.camera.position);
+
+            float zoom = 0.5f * (float)System.Math.Pow(MainGame.zoomSpeed, MainGame.deltaTime);
+            Frame(game, "zoomIn");
+            Assert.Equal(zoom, MainGame.camera.zoom, 5);
+            zoom /= (float)System.Math.Pow(MainGame.zoomSpeed, MainGame.deltaTime);
+            Frame(game, "zoomOut");
+            Assert.Equal(zoom, MainGame.camera.zoom, 5);
+        }
+
+        [Fact]
+        public void DragsAddStraightAndRoundWallsAndUndoRemovesTheLast()
+        {
+            using var game = new MainGame();
+            game.RunOneFrame();
+            // The window's centre shows the camera's position, the origin.
+            Mouse.SetPosition(400, 240);
+            Frame(game, "startClick");
+            Mouse.SetPosition(480, 240);
+            Frame(game, "endClick");
+            var end = game.ScreenPointToWorld(Point.Zero);
+            var straight = Assert.IsType<StraightWall>(MainGame.world.walls.Last());
+            AssertNear(Vector2.Zero, straight.vertices.Item1);
+            Assert.Equal(end, straight.vertices.Item2);
+            Assert.Equal(1, end.X, 4);
+
+            Frame(game, "swapWall");
+            Mouse.SetPosition(400, 240);
+            Frame(game, "startClick");
+            Mouse.SetPosition(480, 240);
+            Frame(game, "endClick");
+            Frame(game, "swapWall");
+            var round = Assert.IsType<RoundWall>(MainGame.world.walls.Last());
+            AssertNear(Vector2.Zero, round.centre);
+            Assert.Equal(1, round.radius, 4);
+
+            Frame(game, "undo");
+            Assert.Same(straight, MainGame.world.walls.Last());
+            MainGame.world.walls.Clear();
+            Frame(game, "undo");
+            Assert.Empty(MainGame.world.walls);
+        }
+
+        [Fact]
+        public void RightClickAddsAWaveAtThePointerAndDelWavesRemovesAll()
+        {
+            using var game = new MainGame();
+            game.RunOneFrame();
+            Mouse.SetPosition(480, 240);
+            Frame(game, "rightClick");
+            var wave = MainGame.world.waves.Last();
+            Assert.Equal(2, MainGame.world.waves.Count);
+            Assert.All(wave.particles, particle => Assert.Equal(1, particle.position.X, 4));
+
+            Frame(game, "delWaves");
+            Assert.Empty(MainGame.world.waves);
         }
     }
 }
