@@ -67,7 +67,7 @@ namespace WaveStuffs
             }
             // Closing link of a cyclic wave; a break here starts a segment after the last
             // particle, which gives an empty range at the end.
-            if(cyclic && particles.Count > 2 && CheckConnectedParticles(newParticles.Count - 1, 0, ref newParticles)) breaks.Add(newParticles.Count - 1);
+            if(cyclic && particles.Count > 2 && CheckConnectedParticles(newParticles.Count - 1, 0, ref newParticles)) breaks.Add(newParticles.Count);
             if (breaks.Any())
             {
                 MainGame.breaks += breaks.Count;

@@ -67,6 +67,23 @@ namespace WaveStuffs.Tests
         }
 
         [Fact]
+        public void ACyclicWaveCutBetweenItsLastAndFirstParticlesKeepsItsOrder()
+        {
+            var d = new Vector2((float)System.Math.Cos(-System.Math.PI / 8), (float)System.Math.Sin(-System.Math.PI / 8));
+            MainGame.WaveTravelDistance = 1 / 30f;
+            MainGame.acdeltaTime = 1 / 30d;
+            MainGame.world = new World(new List<Wall> { new StraightWall(0.002f * d, d) }, new List<Wave> { Wave.CreateCircularWave(Vector2.Zero, 1, 8) });
+
+            MainGame.world.Update();
+            var piece = Assert.Single(MainGame.world.waves);
+            Assert.Equal(1 / 30f, piece.particles.First().position.X, 4);
+            Assert.True(Vector2.Distance(new Vector2(1, -1) / 30 / (float)System.Math.Sqrt(2), piece.particles.Last().position) < 1e-5f);
+
+            MainGame.world.Update();
+            Assert.Equal(1, Assert.Single(MainGame.world.waves).energy, 5);
+        }
+
+        [Fact]
         public void BrightnessFollowsEnergy()
         {
             Assert.Equal(Color.White, Wave.DetermineColour(1));
