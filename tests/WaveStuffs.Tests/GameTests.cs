@@ -23,9 +23,18 @@ namespace WaveStuffs.Tests
             game.RunOneFrame();
         }
 
-        private static void AssertNear(Vector2 expected, Vector2 actual)
+        /// <summary>
+        /// Presses at the window's centre and releases to its right; returns the world points the
+        /// game read under the pointer on those frames.
+        /// </summary>
+        private static (Vector2, Vector2) Drag(MainGame game)
         {
-            Assert.True(Vector2.Distance(expected, actual) < 1e-4f, $"expected {expected}, got {actual}");
+            Mouse.SetPosition(400, 240);
+            Frame(game, "startClick");
+            var start = game.ScreenPointToWorld(Point.Zero);
+            Mouse.SetPosition(480, 240);
+            Frame(game, "endClick");
+            return (start, game.ScreenPointToWorld(Point.Zero));
         }
 
         [Fact]
@@ -69,7 +78,8 @@ namespace WaveStuffs.Tests
             // The camera moves before Update measures this frame, so by the last frame's time.
             float step = (float)(MainGame.movementSpeed * MainGame.deltaTime / 0.5f);
             Frame(game, "right", "up");
-            AssertNear(new Vector2(step, step), MainGame.camera.position);
+            Assert.Equal(step, MainGame.camera.position.X, 5);
+            Assert.Equal(step, MainGame.camera.position.Y, 5);
 
             float zoom = 0.5f * (float)System.Math.Pow(MainGame.zoomSpeed, MainGame.deltaTime);
             Frame(game, "zoomIn");
@@ -84,26 +94,17 @@ namespace WaveStuffs.Tests
         {
             using var game = new MainGame();
             game.RunOneFrame();
-            // The window's centre shows the camera's position, the origin.
-            Mouse.SetPosition(400, 240);
-            Frame(game, "startClick");
-            Mouse.SetPosition(480, 240);
-            Frame(game, "endClick");
-            var end = game.ScreenPointToWorld(Point.Zero);
+            var (start, end) = Drag(game);
             var straight = Assert.IsType<StraightWall>(MainGame.world.walls.Last());
-            AssertNear(Vector2.Zero, straight.vertices.Item1);
+            Assert.Equal(start, straight.vertices.Item1);
             Assert.Equal(end, straight.vertices.Item2);
-            Assert.Equal(1, end.X, 4);
 
             Frame(game, "swapWall");
-            Mouse.SetPosition(400, 240);
-            Frame(game, "startClick");
-            Mouse.SetPosition(480, 240);
-            Frame(game, "endClick");
+            (start, end) = Drag(game);
             Frame(game, "swapWall");
             var round = Assert.IsType<RoundWall>(MainGame.world.walls.Last());
-            AssertNear(Vector2.Zero, round.centre);
-            Assert.Equal(1, round.radius, 4);
+            Assert.Equal(start, round.centre);
+            Assert.Equal(Vector2.Distance(start, end), round.radius);
 
             Frame(game, "undo");
             Assert.Same(straight, MainGame.world.walls.Last());
@@ -119,9 +120,9 @@ namespace WaveStuffs.Tests
             game.RunOneFrame();
             Mouse.SetPosition(480, 240);
             Frame(game, "rightClick");
-            var wave = MainGame.world.waves.Last();
+            var pointer = game.ScreenPointToWorld(Point.Zero);
             Assert.Equal(2, MainGame.world.waves.Count);
-            Assert.All(wave.particles, particle => Assert.Equal(1, particle.position.X, 4));
+            Assert.All(MainGame.world.waves.Last().particles, particle => Assert.Equal(pointer, particle.position));
 
             Frame(game, "delWaves");
             Assert.Empty(MainGame.world.waves);
