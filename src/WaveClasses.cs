@@ -135,7 +135,7 @@ namespace WaveStuffs
                     // A gap over twice the separation (4x in squared terms) always breaks when the
                     // directions diverge.
                     if (positionChange > 4 * squareParticleSeparation) return true; // ... but they're really far apart...
-                    else if (MainGame.world.walls.Any((Wall wall) => wall.DetectCollision(new Particle(particleA.position, particleB.position - particleA.position, 0), -1f).HasValue)) return true; // ...or there's a wall between the two particles, break
+                    else if (MainGame.world.walls.Any((Wall wall) => wall.DetectCollision(new Particle(particleA.position, Vector2.Normalize(particleB.position - particleA.position), 0), Vector2.Distance(particleB.position, particleA.position)).HasValue)) return true; // ...or there's a wall between the two particles, break
                 }
                 else //if the big gap is because it's moving so quickly...
                 {

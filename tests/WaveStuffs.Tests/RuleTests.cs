@@ -50,6 +50,10 @@ namespace WaveStuffs.Tests
 
             MainGame.world.walls.Add(new StraightWall(new Vector2(0.004f, -1), new Vector2(0.004f, 1)));
             Assert.True(Wave.CheckConnectedParticles(0, 2, ref particles));
+
+            // Neighbours heading apart, under twice the separation apart, across the same wall.
+            var diverging = new List<Wave.Particle> { Heading(0, 0, -Vector2.UnitX), Heading(0.008f, 0, Vector2.UnitX) };
+            Assert.True(Wave.CheckConnectedParticles(0, 1, ref diverging));
         }
 
         [Fact]
