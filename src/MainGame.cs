@@ -226,7 +226,7 @@ namespace WaveStuffs
                     // Repeat the first vertex so the line strip closes the circle; 33 vertices
                     // give 32 segments.
                     vertices[numPoints] = vertices[0];
-                    VertexBuffer buffer = new VertexBuffer(GraphicsDevice, typeof(VertexPositionColor), numPoints+1, BufferUsage.WriteOnly);
+                    using VertexBuffer buffer = new VertexBuffer(GraphicsDevice, typeof(VertexPositionColor), numPoints+1, BufferUsage.WriteOnly);
                     buffer.SetData<VertexPositionColor>(vertices);
                     GraphicsDevice.SetVertexBuffer(buffer);
                     foreach (EffectPass pass in effect.CurrentTechnique.Passes)
@@ -237,7 +237,7 @@ namespace WaveStuffs
                 }
                 else
                 {
-                    VertexBuffer buffer = new VertexBuffer(GraphicsDevice, typeof(VertexPositionColor), 2, BufferUsage.WriteOnly);
+                    using VertexBuffer buffer = new VertexBuffer(GraphicsDevice, typeof(VertexPositionColor), 2, BufferUsage.WriteOnly);
 
                     buffer.SetData<VertexPositionColor>(new VertexPositionColor[] { new VertexPositionColor(new Vector3(startClick, 0), Color.White), new VertexPositionColor(new Vector3(ScreenPointToWorld(mouseState.Position), 0), Color.White) });
                     GraphicsDevice.SetVertexBuffer(buffer);

@@ -75,7 +75,7 @@ namespace WaveStuffs
                 vertices[i] = new VertexPositionColor(new Vector3(centre + radius * new Vector2((float)Math.Cos(2 * i * Math.PI / numPoints), (float)Math.Sin(2 * i * Math.PI / numPoints)), 0), Color.White);
             }
             vertices[numPoints] = vertices[0];
-            VertexBuffer buffer = new VertexBuffer(graphics, typeof(VertexPositionColor), numPoints + 1, BufferUsage.WriteOnly);
+            using VertexBuffer buffer = new VertexBuffer(graphics, typeof(VertexPositionColor), numPoints + 1, BufferUsage.WriteOnly);
             buffer.SetData<VertexPositionColor>(vertices);
             graphics.SetVertexBuffer(buffer);
             foreach (EffectPass pass in MainGame.effect.CurrentTechnique.Passes)

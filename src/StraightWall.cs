@@ -70,7 +70,7 @@ namespace WaveStuffs
         }
         public override void Draw(GraphicsDevice graphics)
         {
-            VertexBuffer buffer = new VertexBuffer(graphics, typeof(VertexPositionColor), 2, BufferUsage.WriteOnly);
+            using VertexBuffer buffer = new VertexBuffer(graphics, typeof(VertexPositionColor), 2, BufferUsage.WriteOnly);
 
             buffer.SetData<VertexPositionColor>(new VertexPositionColor[] { new VertexPositionColor(new Vector3(vertices.Item1, 0), Color.White), new VertexPositionColor(new Vector3(vertices.Item2, 0), Color.White) });
             graphics.SetVertexBuffer(buffer);

@@ -180,7 +180,7 @@ namespace WaveStuffs
                 // Repeats the first vertex so the line strip closes the loop.
                 if (cyclic) points = points.Append(points.First());
                 var vertices = points.ToArray();
-                var vertBuffer = new VertexBuffer(graphics, typeof(VertexPositionColor), vertices.Length, BufferUsage.WriteOnly);
+                using var vertBuffer = new VertexBuffer(graphics, typeof(VertexPositionColor), vertices.Length, BufferUsage.WriteOnly);
                 vertBuffer.SetData(vertices);
                 graphics.SetVertexBuffer(vertBuffer);
                 foreach (EffectPass pass in MainGame.effect.CurrentTechnique.Passes)
@@ -198,7 +198,7 @@ namespace WaveStuffs
                     new VertexPositionColor(new Vector3(particles[0].position, 0), colour),
                     new VertexPositionColor(new Vector3(particles[0].position + 2 * particles[0].direction / MainGame.pixelsPerUnit, 0), colour)
                 };
-                var vertBuffer = new VertexBuffer(graphics, typeof(VertexPositionColor), 2, BufferUsage.WriteOnly);
+                using var vertBuffer = new VertexBuffer(graphics, typeof(VertexPositionColor), 2, BufferUsage.WriteOnly);
                 vertBuffer.SetData(vertices);
                 graphics.SetVertexBuffer(vertBuffer);
                 foreach (EffectPass pass in MainGame.effect.CurrentTechnique.Passes)
