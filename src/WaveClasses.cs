@@ -103,17 +103,25 @@ namespace WaveStuffs
         public Particle UpdateParticle(Particle particle, float distanceToTravel = -1, Wall excludeWall = null)
         {
             if (distanceToTravel < 0) distanceToTravel = MainGame.WaveTravelDistance;
+            Wall hitWall = null;
+            Vector2? hit = null;
             foreach (Wall wall in MainGame.world.walls)
             {
                 if ((object)wall == (object)excludeWall) continue;
                 var collision = wall.DetectCollision(particle, distanceToTravel);
-                if (collision.HasValue)
+                // The nearest hit along the step is the wall reached first.
+                if (collision.HasValue && (!hit.HasValue || Vector2.DistanceSquared(particle.position, collision.Value) < Vector2.DistanceSquared(particle.position, hit.Value)))
                 {
-                    var normal = wall.GetNormal(collision.Value);
-                    var newDirection = Vector2.Reflect(particle.direction, normal);
-                    float travelDistance = Vector2.Distance(particle.position, collision.Value);
-                    return UpdateParticle(new Particle(collision.Value, newDirection, particle.energy), distanceToTravel - travelDistance, wall);
+                    hit = collision;
+                    hitWall = wall;
                 }
+            }
+            if (hit.HasValue)
+            {
+                var normal = hitWall.GetNormal(hit.Value);
+                var newDirection = Vector2.Reflect(particle.direction, normal);
+                float travelDistance = Vector2.Distance(particle.position, hit.Value);
+                return UpdateParticle(new Particle(hit.Value, newDirection, particle.energy), distanceToTravel - travelDistance, hitWall);
             }
             return new Particle(particle.position + particle.direction * distanceToTravel, particle.direction, particle.energy);
         }
