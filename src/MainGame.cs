@@ -345,7 +345,7 @@ namespace WaveStuffs
             // Uses the current mouse position rather than the point argument. X maps to -1..1 over
             // the window width, Y is flipped and offset by 1/aspectRatio, then zoom and camera
             // position are undone.
-            return ((2 * new Vector2(mouseState.Position.X, -mouseState.Position.Y) / (float)GraphicsDevice.Viewport.Bounds.Width) + new Vector2(-1, 1 / aspectRatio)) / camera.zoom + camera.position;
+            return ((2 * new Vector2(mouseState.Position.X, -mouseState.Position.Y) / GraphicsDevice.Viewport.Bounds.Width) + new Vector2(-1, 1 / aspectRatio)) / camera.zoom + camera.position;
         }
     }
 }

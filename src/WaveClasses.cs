@@ -34,7 +34,7 @@ namespace WaveStuffs
             {
                 // Unit directions spread evenly around the circle, with the energy split equally
                 // among them.
-                particles.Add(new Particle(centre, new Vector2((float)Math.Cos(2 * i * Math.PI / numParticles), (float)((float)Math.Sin(2 * i * Math.PI / numParticles))), energy/numParticles));
+                particles.Add(new Particle(centre, new Vector2((float)Math.Cos(2 * i * Math.PI / numParticles), (float)Math.Sin(2 * i * Math.PI / numParticles)), energy/numParticles));
             }
             return new Wave(particles, energy, cyclic: true);
         }
@@ -88,7 +88,7 @@ namespace WaveStuffs
                 MainGame.world.waves.Remove(this);
                 // Each piece gets energy in proportion to its share of particles and keeps the
                 // parent's age; pieces are never cyclic.
-                MainGame.world.waves.AddRange(particleLists.Select((List<Particle> particleList) => new Wave(particleList, energy * particleList.Count / newParticles.Count, age:age)));
+                MainGame.world.waves.AddRange(particleLists.Select(particleList => new Wave(particleList, energy * particleList.Count / newParticles.Count, age:age)));
             }
             else
             {
@@ -107,7 +107,7 @@ namespace WaveStuffs
             Vector2? hit = null;
             foreach (Wall wall in MainGame.world.walls)
             {
-                if ((object)wall == (object)excludeWall) continue;
+                if (wall == excludeWall) continue;
                 var collision = wall.DetectCollision(particle, distanceToTravel);
                 // The nearest hit along the step is the wall reached first.
                 if (collision.HasValue && (!hit.HasValue || Vector2.DistanceSquared(particle.position, collision.Value) < Vector2.DistanceSquared(particle.position, hit.Value)))
@@ -143,11 +143,11 @@ namespace WaveStuffs
                     // A gap over twice the separation (4x in squared terms) always breaks when the
                     // directions diverge.
                     if (positionChange > 4 * squareParticleSeparation) return true; // ... but they're really far apart...
-                    else if (MainGame.world.walls.Any((Wall wall) => wall.DetectCollision(new Particle(particleA.position, Vector2.Normalize(particleB.position - particleA.position), 0), Vector2.Distance(particleB.position, particleA.position)).HasValue)) return true; // ...or there's a wall between the two particles, break
+                    else if (MainGame.world.walls.Any(wall => wall.DetectCollision(new Particle(particleA.position, Vector2.Normalize(particleB.position - particleA.position), 0), Vector2.Distance(particleB.position, particleA.position)).HasValue)) return true; // ...or there's a wall between the two particles, break
                 }
                 else //if the big gap is because it's moving so quickly...
                 {
-                    if (MainGame.world.walls.Any((Wall wall) => wall.DetectCollision(new Particle(particleA.position, Vector2.Normalize(particleB.position - particleA.position), 0), Vector2.Distance(particleB.position, particleA.position)).HasValue)) return true; //...but there's a wall between the two particles, break.
+                    if (MainGame.world.walls.Any(wall => wall.DetectCollision(new Particle(particleA.position, Vector2.Normalize(particleB.position - particleA.position), 0), Vector2.Distance(particleB.position, particleA.position)).HasValue)) return true; //...but there's a wall between the two particles, break.
                     // Alternating 3/4 and 2/3 means a particle that keeps spawning neighbours
                     // keeps 3/4 then 2/3 of its energy, i.e. half over two splits; the flag flips
                     // on each split.
