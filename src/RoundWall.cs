@@ -33,7 +33,6 @@ namespace WaveStuffs
             }
             Vector2 displacement = particle.direction * distanceToTravel;
             float start = Vector2.DistanceSquared(particle.position, centre);
-            float end = Vector2.DistanceSquared(particle.position + displacement, centre);
             Vector2 startOffset = particle.position - centre;
             // Quadratic coefficient |d|^2; direction is taken as unit length, so it equals
             // distance squared.
