@@ -36,30 +36,29 @@ namespace WaveStuffs
                 distanceToTravel = MainGame.WaveTravelDistance;
             }
             Vector2 displacement = particle.direction * distanceToTravel;
-            // Denominator; zero means the path and wall are parallel, so no single hit point
-            // exists.
-            float start = Tools.CrossProduct(displacement, delta);
+            // Zero means the path and wall are parallel, so no single hit point exists.
+            float denominator = Tools.CrossProduct(displacement, delta);
 
-            if (start == 0)
+            if (denominator == 0)
             {
                 return null;
             }
             Vector2 startOffset = vertices.Item1 - particle.position;
             float t = Tools.CrossProduct(startOffset, delta);
-            // The check is written by the sign of start so no division is needed: t/start must be
-            // in (0, 1], excluding the start point.
-            if (start > 0 ? t <= 0 || t > start : t >= 0 || t < start)
+            // The check is written by the sign of denominator so no division is needed:
+            // t/denominator must be in (0, 1], excluding the start point.
+            if (denominator > 0 ? t <= 0 || t > denominator : t >= 0 || t < denominator)
             {
                 return null;
             }
             float s = Tools.CrossProduct(startOffset, displacement);
             // The wall parameter must also be in [0, 1], with both endpoints counted.
-            if (start > 0 ? s < 0 || s > start : s > 0 || s < start)
+            if (denominator > 0 ? s < 0 || s > denominator : s > 0 || s < denominator)
             {
                 return null;
             }
-            // Example: start 2, t 1 puts the hit halfway along this step.
-            return particle.position + displacement * t / start;
+            // Example: denominator 2, t 1 puts the hit halfway along this step.
+            return particle.position + displacement * t / denominator;
         }
         /// <summary>
         /// Same normal at every point; which side it faces depends on vertex order.

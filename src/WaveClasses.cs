@@ -135,14 +135,14 @@ namespace WaveStuffs
         {
             var particleA = particles[a];
             var particleB = particles[b];
-            var positionChange = Vector2.DistanceSquared(particleA.position, particleB.position);
-            if (positionChange > squareParticleSeparation) // if the positions are too far apart
+            var squareDistance = Vector2.DistanceSquared(particleA.position, particleB.position);
+            if (squareDistance > squareParticleSeparation) // if the positions are too far apart
             {
                 if (Vector2.Dot(particleA.direction, particleB.direction) < waveSeparation) //if it's only because the angle between the directions is too high...
                 {
                     // A gap over twice the separation (4x in squared terms) always breaks when the
                     // directions diverge.
-                    if (positionChange > 4 * squareParticleSeparation) return true; // ... but they're really far apart...
+                    if (squareDistance > 4 * squareParticleSeparation) return true; // ... but they're really far apart...
                     else if (MainGame.world.walls.Any(wall => wall.DetectCollision(new Particle(particleA.position, Vector2.Normalize(particleB.position - particleA.position), 0), Vector2.Distance(particleB.position, particleA.position)).HasValue)) return true; // ...or there's a wall between the two particles, break
                 }
                 else //if the big gap is because it's moving so quickly...
