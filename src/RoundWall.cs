@@ -32,7 +32,7 @@ namespace WaveStuffs
                 distanceToTravel = MainGame.WaveTravelDistance;
             }
             Vector2 displacement = particle.direction * distanceToTravel;
-            float start = Vector2.DistanceSquared(particle.position, centre);
+            float squareStartDistance = Vector2.DistanceSquared(particle.position, centre);
             Vector2 startOffset = particle.position - centre;
             // Quadratic coefficient |d|^2; direction is taken as unit length, so it equals
             // distance squared.
@@ -43,9 +43,9 @@ namespace WaveStuffs
             // quadratic term.
             int sign = linearCoefficient > -magnitudeSquared ? 1 : - 1;
             // A discriminant of zero or less means a miss or only a graze, which is ignored.
-            if (linearCoefficient * linearCoefficient - 4 * magnitudeSquared * (start - squareRadius) > 0)
+            if (linearCoefficient * linearCoefficient - 4 * magnitudeSquared * (squareStartDistance - squareRadius) > 0)
             {
-                double quadraticSolution = (-linearCoefficient + sign * Math.Sqrt(linearCoefficient * linearCoefficient - 4 * magnitudeSquared * (start - squareRadius))) / (2 * magnitudeSquared);
+                double quadraticSolution = (-linearCoefficient + sign * Math.Sqrt(linearCoefficient * linearCoefficient - 4 * magnitudeSquared * (squareStartDistance - squareRadius))) / (2 * magnitudeSquared);
                 // t must be after the start and no further than this step, so a particle sitting
                 // on the wall doesn't hit it again.
                 if (quadraticSolution > 0 && quadraticSolution <= 1)
